@@ -112,14 +112,15 @@ namespace SelmeLia
             // The detail is masked before it goes into the key, so two paths that differ only in
             // the user name count as one duplicate.
             string det = Mask(detail ?? "");
-            // Time is not part of the key, so the same finding with a different timestamp is kept
-            // only once, and with the first timestamp.
-            string key = sev + "|" + cat + "|" + title + "|" + det;
+            // The stored time is part of the key, so the same finding at a different minute is
+            // kept as a separate entry.
+            string time = when.HasValue ? when.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm") : "";
+            string key = sev + "|" + cat + "|" + title + "|" + det + "|" + time;
             if (!dedup.Add(key)) return;
             Findings.Add(new Dictionary<string, string>
             {
                 { "sev", sev }, { "cat", cat }, { "title", title }, { "detail", det },
-                { "time", when.HasValue ? when.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm") : "" }
+                { "time", time }
             });
         }
 
