@@ -146,11 +146,12 @@ namespace SelmeLia
 
         /// <summary>
         /// Any exception, including a missing or unreadable file, counts as unsigned. Only an
-        /// embedded Authenticode signature is looked at, and the chain is not checked.
+        /// embedded Authenticode signature counts, and only when it matches the file and chains
+        /// to a trusted root; a self-made or copied certificate counts as unsigned.
         /// </summary>
         static bool IsSigned(string file)
         {
-            try { X509Certificate.CreateFromSignedFile(file); return true; }
+            try { return Native.VerifySignature(file) == 0; }
             catch { return false; }
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Web.Script.Serialization;
 using Xunit;
@@ -50,6 +51,15 @@ namespace SelmeLia.Tests
             }
             var mods = ((IEnumerable)((Dictionary<string, object>)report["lists"])["fivemMods"]).Cast<string>();
             Assert.Contains(mods, m => m.StartsWith("eulen.rpf  (0 KB, "));
+
+            // Under Mono the Windows folder is "", so IsSafe passes every path and no scan reaches
+            // IsSigned. Checked directly: a PE signed with a self-made certificate counts as unsigned.
+            string signedPe = Path.Combine(home, "selfsigned.exe");
+            File.Copy(typeof(Scanner).Assembly.Location, signedPe);
+            foreach (string cmd in new[] { "makecert -n CN=Fake -r -sv k.pvk c.cer", "cert2spc c.cer c.spc", "signcode -spc c.spc -v k.pvk selfsigned.exe" })
+                using (var p = Process.Start(new ProcessStartInfo(cmd.Remove(cmd.IndexOf(' ')), cmd.Substring(cmd.IndexOf(' ') + 1)) { UseShellExecute = false, WorkingDirectory = home, RedirectStandardOutput = true }))
+                { p.StandardOutput.ReadToEnd(); p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
+            Assert.False((bool)typeof(Scanner).GetMethod("IsSigned", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { signedPe }));
             Directory.Delete(home, true);
         }
 
