@@ -81,12 +81,12 @@ namespace SelmeLia
                 // Logo
                 Image li = Logo();
                 if (li != null) g.DrawImage(li, new Rectangle(24, 21, 66, 38));
-                using (Font f1 = new Font("Segoe UI Semibold", 15.5f)) g.DrawString("SelmeLia", f1, new SolidBrush(Txt), 102, 17);
-                using (Font f2 = new Font("Segoe UI", 9)) g.DrawString("Gelişmiş Adli FiveM PC Kontrol Aracı · jalbetro.online · v2.0.0", f2, new SolidBrush(Mute), 104, 46);
+                using (Font f1 = new Font("Segoe UI Semibold", 15.5f)) using (SolidBrush b = new SolidBrush(Txt)) g.DrawString("SelmeLia", f1, b, 102, 17);
+                using (Font f2 = new Font("Segoe UI", 9)) using (SolidBrush b = new SolidBrush(Mute)) g.DrawString("Gelişmiş Adli FiveM PC Kontrol Aracı · jalbetro.online · v2.0.0", f2, b, 104, 46);
                 // sağ durum rozeti
                 using (SolidBrush b = new SolidBrush(Color.FromArgb(20, 52, 211, 120))) g.FillRectangle(b, 608, 28, 134, 24);
                 using (Pen p = new Pen(Color.FromArgb(75, 52, 211, 120))) g.DrawRectangle(p, 608, 28, 134, 24);
-                using (Font f3 = new Font("Segoe UI Semibold", 8.5f)) g.DrawString("●  14 ADLİ MODÜL", f3, new SolidBrush(Ok), 618, 33);
+                using (Font f3 = new Font("Segoe UI Semibold", 8.5f)) using (SolidBrush b = new SolidBrush(Ok)) g.DrawString("●  14 ADLİ MODÜL", f3, b, 618, 33);
                 using (Pen p = new Pen(Line)) g.DrawLine(p, 0, head.Height - 1, head.Width, head.Height - 1);
             };
             Controls.Add(head);

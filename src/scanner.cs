@@ -1044,7 +1044,7 @@ namespace SelmeLia
                     System.Diagnostics.Eventing.Reader.EventRecord e; int c = 0;
                     // At most 5 events per log and id. All share the same title and detail, so
                     // only differing times keep them apart under dedup.
-                    while ((e = reader.ReadEvent()) != null && c < 5)
+                    while (c < 5 && (e = reader.ReadEvent()) != null)
                     {
                         c++;
                         Add(sev, "trace", title, "\"" + log + "\" günlüğü (olay " + id + ")", e.TimeCreated);
