@@ -21,7 +21,7 @@ namespace SelmeLia
                 if (args[i] == "--api") Api = args[i + 1].TrimEnd('/');
 
             // If setting the combined flags throws, only Tls12 is set.
-            try { ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | (SecurityProtocolType)12288; }
+            try { ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13; }
             catch { ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12; }
 
             // GUI'siz self-test: --selftest <cikti.json>
