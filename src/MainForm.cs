@@ -53,7 +53,7 @@ namespace SelmeLia
             // of Scanner.ModuleNames.
             modStatusLbls = new Label[Scanner.ModuleNames.Length];
             modDots = new Panel[Scanner.ModuleNames.Length];
-            Text = "SelmeLia v2.0.0";
+            Text = "SelmeLia v" + Program.Version;
             FormBorderStyle = FormBorderStyle.None;
             ClientSize = new Size(860, 610);
             StartPosition = FormStartPosition.CenterScreen;
@@ -82,7 +82,7 @@ namespace SelmeLia
                 Image li = Logo();
                 if (li != null) g.DrawImage(li, new Rectangle(24, 21, 66, 38));
                 using (Font f1 = new Font("Segoe UI Semibold", 15.5f)) using (SolidBrush b = new SolidBrush(Txt)) g.DrawString("SelmeLia", f1, b, 102, 17);
-                using (Font f2 = new Font("Segoe UI", 9)) using (SolidBrush b = new SolidBrush(Mute)) g.DrawString("Gelişmiş Adli FiveM PC Kontrol Aracı · jalbetro.online · v2.0.0", f2, b, 104, 46);
+                using (Font f2 = new Font("Segoe UI", 9)) using (SolidBrush b = new SolidBrush(Mute)) g.DrawString("Gelişmiş Adli FiveM PC Kontrol Aracı · jalbetro.online · v" + Program.Version, f2, b, 104, 46);
                 // sağ durum rozeti
                 using (SolidBrush b = new SolidBrush(Color.FromArgb(20, 52, 211, 120))) g.FillRectangle(b, 608, 28, 134, 24);
                 using (Pen p = new Pen(Color.FromArgb(75, 52, 211, 120))) g.DrawRectangle(p, 608, 28, 134, 24);
@@ -329,7 +329,7 @@ namespace SelmeLia
         void Work(string pin)
         {
             int st;
-            var r = Http.Post("/api/scanner/start", new Dictionary<string, object> { { "pin", pin }, { "version", "2.0.0" } }, out st);
+            var r = Http.Post("/api/scanner/start", new Dictionary<string, object> { { "pin", pin }, { "version", Program.Version } }, out st);
             if (st != 200 || !r.ContainsKey("token"))
             {
                 this.Invoke((Action)(() =>

@@ -242,7 +242,7 @@ namespace SelmeLia
             double uptime = Native.UptimeMs() / 3600000.0;
             Sys["uptimeHours"] = Math.Round(uptime, 2);
             Sys["admin"] = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
-            Sys["scanner"] = "2.0.0";
+            Sys["scanner"] = Program.Version;
             Sys["localTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
             // Compares the process name prefix only, so FiveM child processes whose names begin
