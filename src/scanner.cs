@@ -303,11 +303,11 @@ namespace SelmeLia
         // ---------------- 2. Çalışan Process & Açık Pencereler ----------------
         void ProcessesAndWindows()
         {
-            int count = 0; string self = Process.GetCurrentProcess().Id.ToString();
+            int count = 0; int self = Process.GetCurrentProcess().Id;
             foreach (Process p in Process.GetProcesses())
             {
                 // Skips this scanner so its own process is never reported.
-                if (p.Id.ToString() == self) continue;
+                if (p.Id == self) continue;
                 string path = null;
                 // MainModule throws for protected or other-bitness processes. The path then stays
                 // null and only the process name is matched.
